@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using BepInEx;
-using BepInEx.Bootstrap;
-using BepInEx.Logging;
 using BepInEx.Configuration;
 using R2API;
 using R2API.Utils;
-using MonoMod;
 using UnityEngine;
 using RoR2;
-using RoR2.CharacterSpeech;
-using RoR2.Skills;
 using UnityEngine.Networking;
 
 namespace SuspiciousTentacle

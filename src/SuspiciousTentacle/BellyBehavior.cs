@@ -1,6 +1,5 @@
 using UnityEngine;
 using RoR2;
-using UnityEngine.AddressableAssets;
 using BepInEx;
 using R2API;
 using Mono.Cecil;
