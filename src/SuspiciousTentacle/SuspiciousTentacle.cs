@@ -507,6 +507,7 @@ namespace SuspiciousTentacle
                 {
                     bb.parentBody = obj;
                     bb.ST = this;
+                    bb.ColorBelly();
                 }
                 else
                 {
