@@ -120,7 +120,6 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
     }
 
     public class MonoBehaviour : Behaviour
@@ -131,10 +130,10 @@ namespace UnityEngine
     {
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Transform parent { get; private set; }
+        private Transform parent;
         public Vector3 localScale { get; set; } = Vector3.one;
         public Vector3 position { get; set; }
-        public Vector3 forward { get; set; } = new Vector3(0f, 0f, 1f);
+        public Vector3 forward { get; } = new Vector3(0f, 0f, 1f);
 
         public int childCount
         {
