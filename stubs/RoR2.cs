@@ -361,10 +361,10 @@ namespace RoR2
         // The character model: an item coming into the inventory shows its display rules for the model.
         internal void OnInventoryChanged()
         {
-            Transform modelTransform = modelLocator.modelTransform;
+            Transform modelTransform = modelLocator ? modelLocator.modelTransform : null;
             foreach (ItemDef itemDef in ItemCatalog.itemDefs)
             {
-                if (inventory.GetItemCount(itemDef) > 0 && displayedItems.Add(itemDef.itemIndex))
+                if (inventory.GetItemCount(itemDef) > 0 && modelTransform && displayedItems.Add(itemDef.itemIndex))
                 {
                     foreach (ItemDisplayRule rule in ItemCatalog.GetDisplayRules(itemDef.itemIndex, modelTransform.name))
                     {

@@ -28,6 +28,18 @@ namespace SuspiciousTentacle.Tests
         }
 
         [Fact]
+        public void InventoryChangesOnABodyWithoutAModelLeaveItBe()
+        {
+            CharacterBody body = PluginFixture.Spawn("CommandoBody", 1);
+            ItemIndex tentacle = ItemCatalog.FindItemIndex("SUSPICIOUSTENTACLE_NAME");
+            body.modelLocator.modelTransform = null;
+            body.inventory.GiveItem(tentacle, 1);
+            body.modelLocator = null;
+            body.inventory.GiveItem(tentacle, 1);
+            Assert.Equal(3, body.inventory.GetItemCount(tentacle));
+        }
+
+        [Fact]
         public void BellyIsHandedItsBodyColouredForTheSkinAndSwellsWithGrowth()
         {
             CharacterBody body = PluginFixture.Spawn("HuntressBody", 1, 1);

@@ -500,7 +500,7 @@ namespace SuspiciousTentacle
 
         private void CharacterBody_onBodyInventoryChangedGlobal(CharacterBody obj)
         {
-            BellyBehavior bb = obj.modelLocator.modelTransform.GetComponentInChildren<BellyBehavior>();
+            BellyBehavior bb = obj.modelLocator && obj.modelLocator.modelTransform ? obj.modelLocator.modelTransform.GetComponentInChildren<BellyBehavior>() : null;
             if (obj.inventory.GetItemCount(SusTentacleItemDef.itemIndex) !=0 && bb)
             {
                 if (ShowBelly.Value)
