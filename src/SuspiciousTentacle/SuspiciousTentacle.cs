@@ -72,7 +72,7 @@ namespace SuspiciousTentacle
             On.RoR2.CharacterBody.OnBuffFinalStackLost += SpawnEgg;
 
 
-            On.RoR2.CharacterBody.OnClientBuffsChanged += test;
+            On.RoR2.CharacterBody.OnClientBuffsChanged += CharacterBody_OnClientBuffsChanged;
             RoR2.CharacterBody.onBodyInventoryChangedGlobal += CharacterBody_onBodyInventoryChangedGlobal;
 
             Aetherium.CoreModules.StatHooks.GetStatCoefficients += AddGrowthDebuff;
@@ -516,7 +516,7 @@ namespace SuspiciousTentacle
             }
         }
 
-        private void test4(On.RoR2.CharacterMaster.orig_OnBodyStart orig, CharacterMaster self, CharacterBody body)
+        private void CharacterMaster_OnBodyStart(On.RoR2.CharacterMaster.orig_OnBodyStart orig, CharacterMaster self, CharacterBody body)
         {
             orig(self, body);
 
@@ -537,7 +537,7 @@ namespace SuspiciousTentacle
             }
         }         
 
-        private CharacterBody test3(On.RoR2.CharacterMaster.orig_SpawnBody orig, CharacterMaster self, Vector3 position, Quaternion rotation)
+        private CharacterBody CharacterMaster_SpawnBody(On.RoR2.CharacterMaster.orig_SpawnBody orig, CharacterMaster self, Vector3 position, Quaternion rotation)
         {
             CharacterBody returnStatement = orig(self, position, rotation);
 
@@ -562,13 +562,13 @@ namespace SuspiciousTentacle
         }
 
 
-        private void test(On.RoR2.CharacterBody.orig_OnClientBuffsChanged orig, CharacterBody self)
+        private void CharacterBody_OnClientBuffsChanged(On.RoR2.CharacterBody.orig_OnClientBuffsChanged orig, CharacterBody self)
         {
             self.RecalculateStats();
             orig(self);
         }
 
-        private void test7(On.RoR2.CharacterBody.orig_OnInventoryChanged orig, CharacterBody self)
+        private void CharacterBody_OnInventoryChanged(On.RoR2.CharacterBody.orig_OnInventoryChanged orig, CharacterBody self)
         {
             int preStack = self.inventory.GetItemCount(SusTentacleItemDef.itemIndex);
             orig(self);
