@@ -21,12 +21,12 @@ namespace SuspiciousTentacle
         public void Awake()
         {
 
-            Transform parent = transform.GetChild(0);
+            Transform child = transform.GetChild(0);
 
-            if (parent)
+            if (child)
             {
-                parent.transform.localScale = new Vector3(0.2f, 0.25f, 0.5f);
-                localBelly = parent.gameObject;
+                child.localScale = new Vector3(0.2f, 0.25f, 0.5f);
+                localBelly = child.gameObject;
                 bellyRend = localBelly.GetComponent<Renderer>();
             }
 
@@ -166,10 +166,10 @@ namespace SuspiciousTentacle
         public void LateUpdate()
         {
             if (ST == null || !parentBody) return;
-            float num = ST.GrowthProgress(parentBody);
+            float progress = ST.GrowthProgress(parentBody);
             if (localBelly)
             {
-                Vector3 target = Vector3.Lerp(new Vector3(0.2f, 0.25f, 0.5f), Vector3.one, num);
+                Vector3 target = Vector3.Lerp(new Vector3(0.2f, 0.25f, 0.5f), Vector3.one, progress);
                 localBelly.transform.localScale = Vector3.Lerp(localBelly.transform.localScale, target, Time.deltaTime);
             }
         }

@@ -539,17 +539,17 @@ namespace SuspiciousTentacle
 
         private CharacterBody CharacterMaster_SpawnBody(On.RoR2.CharacterMaster.orig_SpawnBody orig, CharacterMaster self, Vector3 position, Quaternion rotation)
         {
-            CharacterBody returnStatement = orig(self, position, rotation);
+            CharacterBody spawnedBody = orig(self, position, rotation);
 
             if (self.inventory && self.inventory.GetItemCount(ItemCatalog.FindItemIndex(SusTentacleItemDef.name)) > 0)
             {
                 BellyBehavior preBB = self.GetBody().modelLocator.modelTransform.GetComponentInChildren<BellyBehavior>();
-                BellyBehavior postBB = returnStatement.modelLocator.modelTransform.GetComponentInChildren<BellyBehavior>();
+                BellyBehavior postBB = spawnedBody.modelLocator.modelTransform.GetComponentInChildren<BellyBehavior>();
                 if (preBB)
                 {
                     if (ShowBelly.Value)
                     {
-                        preBB.parentBody = returnStatement;
+                        preBB.parentBody = spawnedBody;
                         preBB.ST = this;
                     }
                     else
@@ -558,7 +558,7 @@ namespace SuspiciousTentacle
                     }
                 }
             }
-            return returnStatement;
+            return spawnedBody;
         }
 
 
@@ -659,10 +659,10 @@ namespace SuspiciousTentacle
 
                         if (EggSpawnTimers[self] <= 0)
                         {
-                            var temp = storedEggs.Dequeue();
+                            var egg = storedEggs.Dequeue();
                             var velocityScale = UnityEngine.Random.Range(0, 2.0f);
                             var rVector = UnityEngine.Random.insideUnitSphere;
-                            PickupDropletController.CreatePickupDroplet(PickupCatalog.FindPickupIndex(ItemCatalog.FindItemIndex(temp.name)), self.coreTransform.position, (self.coreTransform.forward * (10 + velocityScale)) + (rVector));
+                            PickupDropletController.CreatePickupDroplet(PickupCatalog.FindPickupIndex(ItemCatalog.FindItemIndex(egg.name)), self.coreTransform.position, (self.coreTransform.forward * (10 + velocityScale)) + (rVector));
 
                             timer = TimeBetweenEggs.Value;
                         }
